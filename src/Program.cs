@@ -17,6 +17,7 @@ namespace obdera.spm
 
         static void Main(string[] args)
         {
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             workingDir = System.IO.Directory.GetCurrentDirectory();
 
             // Analyze parameters

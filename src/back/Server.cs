@@ -44,9 +44,12 @@ namespace obdera.spm.back
             }
 
             srv.Prefixes.Add(manualAddreses);
-            srv.Prefixes.Add(manualAddreses.Replace("localhost", "*") );
-            srv.Prefixes.Add(manualAddreses.Replace("localhost", "127.0.0.1"));
-            srv.Prefixes.Add(manualAddreses.Replace("localhost", "0.0.0.0"));
+            if (OperatingSystem.IsWindows())
+            {
+                srv.Prefixes.Add(manualAddreses.Replace("localhost", "*") );
+                srv.Prefixes.Add(manualAddreses.Replace("localhost", "127.0.0.1"));
+                srv.Prefixes.Add(manualAddreses.Replace("localhost", "0.0.0.0"));
+            }
         }
 
         /// <summary>
@@ -105,7 +108,7 @@ namespace obdera.spm.back
                     if(filename != null && File.Exists(filename))
                     {
                         byte[] bb = File.ReadAllBytes(filename);
-                        buffer = new UTF8Encoding().GetBytes(bb.ToString());
+                        buffer = bb;
                     }
                     else
                     {
