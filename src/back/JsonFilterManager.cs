@@ -43,14 +43,13 @@ namespace obdera.spm.back
             }
             else if (url == "info")
             {
-                string baseUrl = prrs != null && prrs.ContainsKey("llllUrl") ? prrs["llllUrl"] : string.Empty;
                 res = new
                 {
                     name = db.DataBaseName,
                     created = db.DataBaseDateOfCreate,
                     modified = db.DataBaseDateOfModify,
                     path = WebDataManager.GetWebDataManager(null).SPBPath,
-                    stl = baseUrl + "stl/" + db.DataBaseName + ".stl"
+                    stl = prrs?["llllUrl"] + "stl/" + db.DataBaseName + ".stl"
                 };
             }
             else
