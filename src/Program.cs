@@ -192,6 +192,11 @@ namespace obdera.spm
                 if (args.Length > 1)
                 {
                     Program.SayInfo("Загрузка файла: " + spdPath);
+                    if (spdPath == string.Empty)
+                    {
+                        Program.SayError("Не правильный путь до файла с базой");
+                        return;
+                    }
                     spmDB db = spmDBManager.ReadFromBinaryFile(spdPath);
                     Program.SayInfo("Загрузка файла завершена");
 
@@ -321,6 +326,11 @@ namespace obdera.spm
                 if (args.Length > 1)
                 {
                     Program.SayInfo("Загрузка файла: " + spdPath);
+                    if (spdPath == string.Empty)
+                    {
+                        Program.SayError("Не правильный путь до файла с базой");
+                        return;
+                    }
                     spmDB db = spmDBManager.ReadFromBinaryFile(spdPath);
                     Program.SayInfo("Загрузка файла завершена");
 
@@ -345,6 +355,11 @@ namespace obdera.spm
             {
                 string spdPath = Program.GetSPDFilePath();
                 Program.SayInfo("Загрузка файла: " + spdPath);
+                if (spdPath == string.Empty)
+                {
+                    Program.SayError("Не правильный путь до файла с базой");
+                    return;
+                }
                 spmDB db = spmDBManager.ReadFromBinaryFile(spdPath);
                 Program.SayInfo("Загрузка файла завершена");
 
@@ -370,6 +385,11 @@ namespace obdera.spm
                 {
                     string spdPath = Program.GetSPDFilePath();
                     Program.SayInfo("Загрузка файла: " + spdPath);
+                    if (spdPath == string.Empty)
+                    {
+                        Program.SayError("Не правильный путь до файла с базой");
+                        return;
+                    }
                     spmDB db = spmDBManager.ReadFromBinaryFile(spdPath);
                     Program.SayInfo("Загрузка файла завершена");
 

@@ -63,7 +63,14 @@ namespace obdera.spm.back
 
         private async Task ExecuteInBackgroundAsync(Action action)
         {
-            await Task.Run(action);
+            try
+            {
+                await Task.Run(action);
+            }
+            catch (Exception ex)
+            {
+                wdm_EditMessageOut("Сервер остановлен с ошибкой: " + ex.Message);
+            }
         }
 
         private static string ResolveStlPath(string relativePath)
@@ -88,7 +95,7 @@ namespace obdera.spm.back
                 var context = srv.GetContext();
                 wdm_EditMessageOut("Получен запрос Url=" + context.Request.RawUrl);
 
-                if (context.Request.RawUrl.ToLower().Contains("/svcexit"))
+                if (context.Request.IsLocal && context.Request.RawUrl.ToLower().Contains("/svcexit"))
                 {
                     byte[] svcexitbuffer = System.Text.Encoding.UTF8.GetBytes("Выход");
 
@@ -103,7 +110,7 @@ namespace obdera.spm.back
                 {
                     byte[] buffer;
 
-                    string filename = ResolveStlPath(context.Request.RawUrl.Replace("/stl/", ""));
+                    string filename = ResolveStlPath(Uri.UnescapeDataString(context.Request.RawUrl.Replace("/stl/", "")));
                     
                     if(filename != null && File.Exists(filename))
                     {
@@ -166,6 +173,13 @@ namespace obdera.spm.back
 
                     using (Stream stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
                     {
+                        if (stream == null)
+                        {
+                            context.Response.StatusCode = 404;
+                            context.Response.OutputStream.Close();
+                            continue;
+                        }
+
                         buffer = new byte[stream.Length];
 
                         stream.Position = 0;
@@ -182,6 +196,11 @@ namespace obdera.spm.back
 
                     wdm_EditMessageOut("Отдали: " + context.Request.RawUrl);			
                 }
+                else
+                {
+                    context.Response.StatusCode = 404;
+                    context.Response.OutputStream.Close();
+                }
             }
         }
     }
@@ -193,7 +212,7 @@ namespace obdera.spm.back
             this.Add(".svg", "image/svg+xml; charset=utf-8");
             this.Add(".html", "text/html; charset=utf-8");
             this.Add(".htm", "text/html; charset=utf-8");
-            this.Add(".txt", "text/txt; charset=utf-8");
+            this.Add(".txt", "text/plain; charset=utf-8");
             this.Add(".css", "text/css; charset=utf-8");
             this.Add(".js", "text/javascript; charset=utf-8");
             this.Add(".ico", "image/x-icon; charset=utf-8");
@@ -211,7 +230,7 @@ namespace obdera.spm.back
             this.Add(".url", "application/x-mswinurl");
             this.Add(".sct", "text/scriptlet");
             this.Add(".sh", "application/x-sh");
-            this.Add(".mp3", "text/audio/mpeg");
+            this.Add(".mp3", "audio/mpeg");
             this.Add(".aac", "audio/aac");
             this.Add(".oga", "audio/ogg");
             this.Add(".wav", "audio/x-wav");

@@ -50,6 +50,8 @@ namespace obdera.spm.Tests
             Assert.Contains("svZPAR\t6\tL - 50", links);
             Assert.Contains("svZPAR\t9\tZ", links);
             Assert.Contains("svZPAR\t10\tDX / 2", links);
+            Assert.Contains("Не правильный путь до файла с базой", SpmTestHelper.Run(SpmTestHelper.NewFolder(), "print", "NAME"));
+            Assert.Contains("Не правильный путь до файла с базой", SpmTestHelper.Run(SpmTestHelper.NewFolder(), "list", "razdel"));
         }
 
         [Fact]
@@ -84,6 +86,7 @@ namespace obdera.spm.Tests
             Assert.Contains("ZPAR\t6\t1150", values);
             Assert.Contains("ZPAR\t9\t700", values);
             Assert.Contains("ZPAR\t11\t25", values);
+            Assert.Contains("Не правильный путь до файла с базой", SpmTestHelper.Run(SpmTestHelper.NewFolder(), "par"));
         }
 
         [Fact]
@@ -93,6 +96,7 @@ namespace obdera.spm.Tests
             SpmTestHelper.Run(dir, "trn", "table.spm");
             SpmTestHelper.Run(dir, "par");
             Assert.Contains("Сохранили СПБ", SpmTestHelper.Run(dir, "exp", "spb"));
+            Assert.Contains("Не правильный путь до файла с базой", SpmTestHelper.Run(SpmTestHelper.NewFolder(), "exp", "spb"));
 
             Dictionary<string, List<int>> segments = new Dictionary<string, List<int>>();
             List<string> order = new List<string>();
@@ -136,17 +140,21 @@ namespace obdera.spm.Tests
             free.Stop();
 
             using (Process p = SpmTestHelper.Start(dir, "wview", url))
-            using (HttpClient http = new HttpClient())
+            using (HttpClient http = new HttpClient() { Timeout = TimeSpan.FromSeconds(10) })
             {
                 string line;
                 while ((line = p.StandardOutput.ReadLine()) != null && !line.StartsWith("Сервер доступен")) { }
                 Assert.Equal("Сервер доступен по адресу: " + url + "view.html", line);
 
+                Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync(url)).StatusCode);
+                Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync(url + "nothing.html")).StatusCode);
                 Assert.Contains("<canvas", await http.GetStringAsync(url + "view.html"));
                 Assert.Contains("{\"name\":\"SPEC\",\"type\":\"int[]\",\"count\":3}", await http.GetStringAsync(url + "json/razdels"));
                 Assert.Contains("\"stl\":\"" + url + "stl/table.stl\"", await http.GetStringAsync(url + "api/info"));
                 string stl = await http.GetStringAsync(url + "stl/table.stl");
                 Assert.Equal(36, stl.Split("endfacet").Length - 1);
+                File.Copy(Path.Combine(dir, "table.stl"), Path.Combine(dir, "стол.stl"));
+                Assert.Equal(stl, await http.GetStringAsync(url + "stl/стол.stl"));
                 Assert.Equal("Выход", await http.GetStringAsync(url + "svcexit"));
 
                 p.StandardInput.WriteLine();
