@@ -184,7 +184,7 @@ namespace obdera.spm.back
 
                         stream.Position = 0;
 
-                        stream.ReadOrException(buffer, 0, buffer.Length);
+                        stream.ReadExactly(buffer, 0, buffer.Length);
                     }
 
                 		context.Response.ContentType = _mbf.GetContentType(context.Request.RawUrl);
