@@ -23,7 +23,7 @@ namespace obdera.spm.back
 
         public static string JsonData { get; private set; } = string.Empty;
 
-        public static void ParseFromUrl(string url, Dictionary<string, string> prrs = null)
+        public static void ParseFromUrl(string url, Dictionary<string, string> parameters = null)
         {
             spmDB db = WebDataManager.GetWebDataManager(null).DB;
             IDictionary[] allRazdels = spmDBManager.GetAllRazdels(db);
@@ -49,7 +49,7 @@ namespace obdera.spm.back
                     created = db.DataBaseDateOfCreate,
                     modified = db.DataBaseDateOfModify,
                     path = WebDataManager.GetWebDataManager(null).SPBPath,
-                    stl = prrs?["llllUrl"] + "stl/" + db.DataBaseName + ".stl"
+                    stl = parameters?["serverUrl"] + "stl/" + db.DataBaseName + ".stl"
                 };
             }
             else

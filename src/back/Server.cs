@@ -114,8 +114,7 @@ namespace obdera.spm.back
                     
                     if(filename != null && File.Exists(filename))
                     {
-                        byte[] bb = File.ReadAllBytes(filename);
-                        buffer = bb;
+                        buffer = File.ReadAllBytes(filename);
                     }
                     else
                     {
@@ -131,16 +130,16 @@ namespace obdera.spm.back
                 {
                     byte[] buffer;
 
-                    string apiRav = context.Request.RawUrl.Replace("/api/", "").Split('?')[0];
-                    string[] parrr = context.Request.RawUrl.Replace("/api/", "").Replace(apiRav + "?", "").Split('&');
-                    Dictionary<string, string> prrs = new Dictionary<string, string>();
-                    for (int itr = 0; itr < parrr.Length; itr++)
+                    string apiName = context.Request.RawUrl.Replace("/api/", "").Split('?')[0];
+                    string[] pairs = context.Request.RawUrl.Replace("/api/", "").Replace(apiName + "?", "").Split('&');
+                    Dictionary<string, string> parameters = new Dictionary<string, string>();
+                    for (int itr = 0; itr < pairs.Length; itr++)
                     {
-                        string[] parts = parrr[itr].Split('=');
-                        prrs[parts[0]] = parts.Length > 1 ? parts[1] : string.Empty;
+                        string[] parts = pairs[itr].Split('=');
+                        parameters[parts[0]] = parts.Length > 1 ? parts[1] : string.Empty;
                     }
-                    prrs["llllUrl"] = manualAddreses;
-                    JsonFilterManager.ParseFromUrl(apiRav, prrs);
+                    parameters["serverUrl"] = manualAddreses;
+                    JsonFilterManager.ParseFromUrl(apiName, parameters);
 
                     context.Response.ContentType = JsonFilterManager.ContentType;
 
@@ -155,8 +154,8 @@ namespace obdera.spm.back
                 {
                     byte[] buffer;
 
-                    string jsonRav = context.Request.RawUrl.Replace("/json/", "").Split('?')[0];
-                    JsonFilterManager.ParseFromUrl(jsonRav);
+                    string jsonName = context.Request.RawUrl.Replace("/json/", "").Split('?')[0];
+                    JsonFilterManager.ParseFromUrl(jsonName);
                     context.Response.ContentType = JsonFilterManager.ContentType;
 
                     buffer = System.Text.Encoding.UTF8.GetBytes(JsonFilterManager.JsonData);
@@ -267,10 +266,10 @@ namespace obdera.spm.back
 
     public static class ConverterExtensions
     {
-        public static bool ContainsAny(this string enumerable, string[] keys)
+        public static bool ContainsAny(this string text, string[] keys)
         {
         	foreach(string key in keys)
-        		if (enumerable.Contains(key)) return true;
+        		if (text.Contains(key)) return true;
         	return false;
         }
     }
