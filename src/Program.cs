@@ -363,8 +363,7 @@ namespace obdera.spm
                 spmDB db = spmDBManager.ReadFromBinaryFile(spdPath);
                 Program.SayInfo("Загрузка файла завершена");
 
-                System.Globalization.CultureInfo ci = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.CurrentCulture.Clone();
-                Program.SayInfo("CurrencyDecimalSeparator=" + ci.NumberFormat.CurrencyDecimalSeparator);
+                Program.SayInfo("CurrencyDecimalSeparator=" + System.Globalization.CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator);
 
                 bool debugEnable = false;
                 if (args.Length > 1 && args[1].Trim().ToLower() == "debug")
